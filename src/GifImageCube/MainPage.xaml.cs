@@ -157,6 +157,7 @@ namespace GifImageCube
             cboSenseofRotetion.Items.Add((App.Current as App)._ResourcesStrins.strVertical);
             cboSenseofRotetion.Items.Add((App.Current as App)._ResourcesStrins.strSeeSixSide);
             cboSenseofRotetion.Items.Add((App.Current as App)._ResourcesStrins.strMultiImageEffects);
+            cboSenseofRotetion.Items.Add((App.Current as App)._ResourcesStrins.strZoomEffects);
             cboSenseofRotetion.SelectedIndex = 2;
 
             cboGifFrameRate.Items.Add((App.Current as App)._ResourcesStrins.strFrameRateSlow);
@@ -632,7 +633,7 @@ namespace GifImageCube
         private void InitSourceImage()
         {
             _SourceImages.Clear();
-            for (int i = 0; i < (int)Math.Ceiling(6.0 / SrcImages.Count); i++)
+            for (int i = 0; SrcImages.Count > 0 && i < (int)Math.Ceiling(6.0 / SrcImages.Count); i++)
             {
                 for (int j = 0; j < SrcImages.Count; j++)
                 {
