@@ -71,10 +71,14 @@ namespace NGif
             WriteableBitmap frame = _effect.ProcessFrame(im);
             if (_firstFrame)
             {
-                // Logical screen descriptor: no global colour table, 8 bits of colour resolution.
+                // Logical screen descriptor with the fixed palette as a global colour table of 256 entries.
                 WriteShort(_width);
                 WriteShort(_height);
-                _out.Write(new byte[] { 0x70, 0, 0 }, 0, 3);
+                _out.Write(new byte[] { 0xf7, 0, 0 }, 0, 3);
+                for (int i = 0; i < 256; i++)
+                {
+                    _out.Write(i < 216 ? new byte[] { (byte)(i / 36 * 51), (byte)(i / 6 % 6 * 51), (byte)(i % 6 * 51) } : new byte[3], 0, 3);
+                }
                 if (_repeat >= 0)
                 {
                     _out.Write(new byte[] { 0x21, 0xff, 11 }, 0, 3);
@@ -99,15 +103,11 @@ namespace NGif
             _out.Write(new byte[] { 0x21, 0xf9, 4, (byte)(transparent ? 2 << 2 | 1 : 0) }, 0, 4);
             WriteShort(_delay);
             _out.Write(new byte[] { (byte)(transparent ? _transIndex : 0), 0 }, 0, 2);
-            // Image descriptor with a local colour table of 256 entries.
+            // Image descriptor: the whole screen, no local colour table.
             _out.Write(new byte[] { 0x2c, 0, 0, 0, 0 }, 0, 5);
             WriteShort(_width);
             WriteShort(_height);
-            _out.WriteByte(0x87);
-            for (int i = 0; i < 256; i++)
-            {
-                _out.Write(i < 216 ? new byte[] { (byte)(i / 36 * 51), (byte)(i / 6 % 6 * 51), (byte)(i % 6 * 51) } : new byte[3], 0, 3);
-            }
+            _out.WriteByte(0);
             WritePixels(indexed);
         }
 
