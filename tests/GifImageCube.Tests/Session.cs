@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.AspNetCore.Builder;
@@ -45,6 +46,11 @@ namespace GifImageCube.Tests
             }
             Host = new Host("GifImageCube", _output);
             Run("wait 500");
+            if (marker.StartsWith("ALROLOR"))
+            {
+                // The program reads the marker in the background; Add works only once it has.
+                WaitFor(() => (bool)typeof(MainPage).GetField("_IsFindTitle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Page));
+            }
         }
 
         public Host Host { get; private set; }
