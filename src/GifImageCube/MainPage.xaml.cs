@@ -272,7 +272,7 @@ namespace GifImageCube
                 FirePropertyChanged("SrcImages");
                 ComputeImageSize();
                 InitSourceImage();
-                if (_ListMutilImages.Count > 0)
+                if (cboSenseofRotetion.SelectedIndex == 3)
                 {
                     MutilImageEffects();
                     Start3DCube2();

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using SkiaSharp;
 using Xunit;
 
@@ -34,6 +35,24 @@ namespace GifImageCube.Tests
                     // The white background is the transparent colour; the pictures stand on it.
                     Assert.Equal(0, decoded[0].GetPixel(0, 0).Alpha);
                     Assert.Contains(decoded, frame => frame.GetPixel(80, 80) == Session.Red);
+                }
+            }
+        }
+
+        [Fact]
+        public void MultiImageEffectsChosenBeforeAddingStillShowAndSaveTheFourUpPictures()
+        {
+            using (Session session = new Session(savedAccount: Account))
+            {
+                session.Run("select cboSenseofRotetion 3");
+                session.AddPictures();
+                int[] preview = ((WriteableBitmap)session.Find<Image>("image1").Source).Pixels;
+                session.Run("select cboSenseofRotetion 0", "select cboSenseofRotetion 3");
+                Assert.Equal(((WriteableBitmap)session.Find<Image>("image1").Source).Pixels, preview);
+                using (SKCodec gif = session.Generate())
+                {
+                    Assert.Equal(new SKSizeI(160, 160), gif.Info.Size);
+                    Assert.Equal(30, gif.FrameCount);
                 }
             }
         }
