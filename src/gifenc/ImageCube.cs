@@ -13,8 +13,8 @@ using GifImageCube;
 namespace gifenc
 {
     /// <summary>
-    /// Renders one frame of a cube with up to six pictures on its faces. It assumes _SourceImages
-    /// ends up with at least six entries, because InitImageCube reads indexes 0 to 5.
+    /// Renders one frame of a cube with up to six pictures on its faces. InitSourceImage repeats the
+    /// pictures into six entries of _SourceImages, because InitImageCube reads indexes 0 to 5.
     /// </summary>
     public class ImageCube : BaseEffect
     {
@@ -265,12 +265,12 @@ namespace gifenc
         private void InitSourceImage()
         {
             // Mode 3 always uses the multi-image list. Mode 4 uses it only when the list is not
-            // empty and otherwise falls back to SrcImages. Neither path pads the list up to six.
+            // empty and otherwise falls back to SrcImages. Both paths repeat the list up to six.
             if (_mainpage.cboSenseofRotetion.SelectedIndex == 3 || ( _mainpage.cboSenseofRotetion.SelectedIndex == 4 && _mainpage._ListMutilImages .Count > 0))
             {
-                for (int i = 0; i < _mainpage._ListMutilImages.Count; i++)
+                for (int i = 0; _mainpage._ListMutilImages.Count > 0 && i < 6; i++)
                 {
-                    _SourceImages.Add(_mainpage._ListMutilImages[i]);
+                    _SourceImages.Add(_mainpage._ListMutilImages[i % _mainpage._ListMutilImages.Count]);
                 }
                 return;
             }
@@ -449,8 +449,7 @@ namespace gifenc
                     _rotateCircle = 0;
                     isAnimation = true;
                     // animationBitmapIndex also indexes _DicProjectValue, which only has keys 0 to
-                    // 5. More than six multi-images would fail at the lookup once the index passes
-                    // 5.
+                    // 5; _SourceImages holds six entries, so the index wraps after 5.
                     if (animationBitmapIndex >= _SourceImages.Count - 1)
                     {
                         animationBitmapIndex = 0;
@@ -484,9 +483,10 @@ namespace gifenc
             switch (Rotateindex)
             {
                 case 0: // Horizontal
-                    // The count check only passes on the first frame of a mode. After two faces
-                    // are removed the count drops below six, so this never runs again.
-                    if (this._LayoutRoot.Children.Count == 6)
+                    // The count check only passes on the first frame of a mode: six faces and the
+                    // zoom image. After two faces are removed the count drops below seven, so this
+                    // never runs again.
+                    if (this._LayoutRoot.Children.Count == 7)
                     {
                         // Removing index 1 before index 0 keeps the first removal from shifting
                         // the second. In this mode the first two children (top and bottom) are
@@ -525,7 +525,7 @@ namespace gifenc
                     }
                     break;
                 case 1: // Vertical
-                    if (this._LayoutRoot.Children.Count == 6)
+                    if (this._LayoutRoot.Children.Count == 7)
                     {
                         // Removal runs from the higher index down so index 4 still points at the
                         // intended child. This drops the left and right grids, which a vertical

@@ -35,6 +35,11 @@ namespace GifImageCube.Tests
                     // The white background is the transparent colour; the pictures stand on it.
                     Assert.Equal(0, decoded[0].GetPixel(0, 0).Alpha);
                     Assert.Contains(decoded, frame => frame.GetPixel(80, 80) == Session.Red);
+                    if (sense < 4)
+                    {
+                        // A whole turn ends on the front picture (the noise), not on a face that the turn never shows.
+                        Assert.NotEqual(Session.Red, decoded[29].GetPixel(80, 80));
+                    }
                 }
             }
         }
