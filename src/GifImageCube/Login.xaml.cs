@@ -34,15 +34,16 @@ namespace GifImageCube
                 lblMessage.Text = (App.Current as App)._ResourcesStrins.strEnterPassword;
                 return;
             }
-            string strPostData = string.Format("?username={0}&password={1}", Uri.EscapeDataString(txtUserName.Text), Uri.EscapeDataString(txtPassword.Password));
+            string strPostData = string.Format("username={0}&password={1}", Uri.EscapeDataString(txtUserName.Text), Uri.EscapeDataString(txtPassword.Password));
             WebClient webClient = new WebClient();
-            webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted);
-            webClient.OpenReadAsync(new Uri("http://www.gallery-host.example/social-galleries/index.php/login2/" + strPostData));
+            webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+            webClient.UploadStringCompleted += new UploadStringCompletedEventHandler(webClient_UploadStringCompleted);
+            webClient.UploadStringAsync(new Uri("http://www.gallery-host.example/social-galleries/index.php/login2/"), strPostData);
         }
 
-        void webClient_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
+        void webClient_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
-            bool bIsSuccess = e.Error == null && new StreamReader(e.Result).ReadToEnd() == "success";
+            bool bIsSuccess = e.Error == null && e.Result == "success";
             if (bIsSuccess)
             {
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())

@@ -211,6 +211,7 @@ namespace GifImageCube
             {
                 StreamReader Reader = new StreamReader(e.Result);
                 string strResult = Reader.ReadToEnd();
+                Reader.Close();
                 FindTitle(strResult);
             }
         }
@@ -492,7 +493,7 @@ namespace GifImageCube
                 if (_srcimages[0].Wb.PixelHeight >= _maxSaveWith)
                 {
                     _saveBitmapHeight = _maxSaveWith;
-                    _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelHeight / (double)_srcimages[0].Wb.PixelWidth));
+                    _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelWidth / (double)_srcimages[0].Wb.PixelHeight));
                     if (_saveBitmapWidth > _maxSaveWith)
                     {
                         _saveBitmapWidth = _maxSaveWith;
@@ -526,7 +527,7 @@ namespace GifImageCube
                 if (OutputHeight >= _maxSaveWith)
                 {
                     _saveBitmapHeight = _maxSaveWith;
-                    _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelHeight / (double)_srcimages[0].Wb.PixelWidth));
+                    _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelWidth / (double)_srcimages[0].Wb.PixelHeight));
                     if (_saveBitmapWidth > _maxSaveWith)
                     {
                         _saveBitmapWidth = _maxSaveWith;
@@ -550,6 +551,7 @@ namespace GifImageCube
                 {
                     if (_srcimages[i] == (SourceImage)lbSrcImages.SelectedItem)
                     {
+                        _srcimages[i].Src.Close();
                         _srcimages.RemoveAt(i);
                         ComputeImageSize();
                         InitSourceImage();
@@ -847,21 +849,21 @@ namespace GifImageCube
         {
             string userName = strUserName;
             string userPassword = strUserPassword;
-            string strPostData = string.Format("?username={0}&password={1}", Uri.EscapeDataString(userName ?? ""), Uri.EscapeDataString(userPassword ?? ""));
-            string strUrl = "http://www.gallery-host.example/social-galleries/index.php/login2/" + strPostData;
+            string strPostData = string.Format("username={0}&password={1}", Uri.EscapeDataString(userName ?? ""), Uri.EscapeDataString(userPassword ?? ""));
+            string strUrl = "http://www.gallery-host.example/social-galleries/index.php/login2/";
 
             WebClient webClient = new WebClient();
-            webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted2);
-            webClient.OpenReadAsync(new Uri(strUrl));
+            webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+            webClient.UploadStringCompleted += new UploadStringCompletedEventHandler(webClient_UploadStringCompleted);
+            webClient.UploadStringAsync(new Uri(strUrl), strPostData);
         }
 
-        void webClient_OpenReadCompleted2(object sender, OpenReadCompletedEventArgs e)
+        void webClient_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
 
             if (e.Error == null)
             {
-                StreamReader Reader = new StreamReader(e.Result);
-                string strResult = Reader.ReadToEnd();
+                string strResult = e.Result;
                 if (strResult == "success")
                 {
                     saveGif();

@@ -100,6 +100,7 @@ namespace GifImageCube.Tests
                 string address = session.Find<TextBox>("txtGalleryURL").Text;
                 Assert.StartsWith("http://www.gallery-host.example/social-galleries/gallery/alice/", address);
                 Assert.Equal(File.ReadAllBytes(session.GifPath), new WebClient().DownloadData(address));
+                Assert.DoesNotContain(session.Requests, address => address.Contains("secret"));
             }
         }
     }

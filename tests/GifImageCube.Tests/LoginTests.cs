@@ -45,6 +45,7 @@ namespace GifImageCube.Tests
                 session.Run("click StackMessageBox/0");
                 Assert.Empty(session.Host.Windows);
                 Assert.Equal(30, session.Generate().FrameCount);
+                Assert.DoesNotContain(session.Requests, address => address.Contains("secret"));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -29,6 +30,11 @@ namespace GifImageCube.Tests
         public Session(string marker = "ALROLOR1", string savedAccount = null)
         {
             _server = GalleryServer.Server.Create(new[] { "--marker", marker, "--account", "alice:secret", "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning" });
+            _server.Use((context, next) =>
+            {
+                Requests.Enqueue(context.Request.Path + context.Request.QueryString);
+                return next();
+            });
             Task.Run(() => _server.StartAsync()).Wait();
             WebRequest.DefaultWebProxy = new WebProxy(_server.Urls.First());
             // Warms the web path up, so that the program's first request answers within its wait.
@@ -54,6 +60,9 @@ namespace GifImageCube.Tests
         }
 
         public Host Host { get; private set; }
+
+        /// <summary>The path and query of each request that the gallery server was sent.</summary>
+        public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
         public MainPage Page
         {
