@@ -113,7 +113,7 @@ namespace GifImageCube
         private int _maxSaveWith = 640;//输出GIF的最大宽度值
         private double _rotateCircle = 0;
         private ObservableCollection<SourceImage> _SourceImages = new ObservableCollection<SourceImage>();
-        public ObservableCollection<SourceImage> _ListMutilImages = new ObservableCollection<SourceImage>();
+        public ObservableCollection<SourceImage> _ListMultiImages = new ObservableCollection<SourceImage>();
         private ObservableCollection<Projection> _listImageProject = new ObservableCollection<Projection>();
         public ObservableCollection<SourceImage> _srcimages = new ObservableCollection<SourceImage>();
         private int _frame_rate;
@@ -275,7 +275,7 @@ namespace GifImageCube
                 InitSourceImage();
                 if (cboSenseofRotetion.SelectedIndex == 3)
                 {
-                    MutilImageEffects();
+                    MultiImageEffects();
                     Start3DCube2();
                 }
                 else
@@ -555,9 +555,9 @@ namespace GifImageCube
                         _srcimages.RemoveAt(i);
                         ComputeImageSize();
                         InitSourceImage();
-                        if (_ListMutilImages.Count > 0)
+                        if (_ListMultiImages.Count > 0)
                         {
-                            MutilImageEffects();
+                            MultiImageEffects();
                             Start3DCube2();
                         }
                         else
@@ -567,7 +567,7 @@ namespace GifImageCube
                         break;
                     }
                 }
-                if (_ListMutilImages.Count == 0)
+                if (_ListMultiImages.Count == 0)
                 {
                     imageZoom.Visibility = Visibility.Collapsed;
                 }
@@ -614,7 +614,7 @@ namespace GifImageCube
 
         private void Start3DCube2()
         {
-            if (_ListMutilImages.Count == 0)
+            if (_ListMultiImages.Count == 0)
             {
                 image1.Source = null;
                 image2.Source = null;
@@ -624,12 +624,12 @@ namespace GifImageCube
                 image6.Source = null;
                 return;
             }
-            image1.Source = _ListMutilImages[0].Wb;
-            image2.Source = _ListMutilImages[1].Wb;
-            image3.Source = _ListMutilImages[2].Wb;
-            image4.Source = _ListMutilImages[3].Wb;
-            image5.Source = _ListMutilImages[4].Wb;
-            image6.Source = _ListMutilImages[5].Wb;
+            image1.Source = _ListMultiImages[0].Wb;
+            image2.Source = _ListMultiImages[1].Wb;
+            image3.Source = _ListMultiImages[2].Wb;
+            image4.Source = _ListMultiImages[3].Wb;
+            image5.Source = _ListMultiImages[4].Wb;
+            image6.Source = _ListMultiImages[5].Wb;
         }
 
         private void InitSourceImage()
@@ -658,14 +658,14 @@ namespace GifImageCube
                     SetSenseofRotetion(-90, 90, 0, -180, 0, 0, 1.5, 0);
                     InitSourceImage();
                     Start3DCube();
-                    ClearMutilImageList();
+                    ClearMultiImageList();
                 }
                 else if (cboSenseofRotetion.SelectedIndex == 1)
                 {
                     SetSenseofRotetion(-90, 90, 0, -180, 0, 0, 0, 1.5);
                     InitSourceImage();
                     Start3DCube();
-                    ClearMutilImageList();
+                    ClearMultiImageList();
                     image5.Visibility = Visibility.Collapsed;
                     image6.Visibility = Visibility.Collapsed;
                 }
@@ -676,14 +676,14 @@ namespace GifImageCube
                     SetSenseofRotetion(-135, -45, 45, 135, 45, 45, 1.5, 0);
                     InitSourceImage();
                     Start3DCube();
-                    ClearMutilImageList();
+                    ClearMultiImageList();
                 }
                 else if (cboSenseofRotetion.SelectedIndex == 3)
                 {
                     image5.Visibility = Visibility.Visible;
                     image6.Visibility = Visibility.Visible;
                     SetSenseofRotetion(-135, -45, 45, 135, 45, 45, 1.5, 0);
-                    MutilImageEffects();
+                    MultiImageEffects();
                     Start3DCube2();
                 }
                 else if (cboSenseofRotetion.SelectedIndex == 4)
@@ -693,14 +693,14 @@ namespace GifImageCube
                     SetSenseofRotetion(-135, -45, 45, 135, 45, 45, 1.5, 0);
                     InitSourceImage();
                     Start3DCube();
-                    ClearMutilImageList();
+                    ClearMultiImageList();
                 }
             }
         }
 
-        private void ClearMutilImageList()
+        private void ClearMultiImageList()
         {
-            _ListMutilImages.Clear();
+            _ListMultiImages.Clear();
         }
 
         private void ChangeRotateSpeedAndSense()
@@ -762,16 +762,16 @@ namespace GifImageCube
             }
         }
 
-        private void MutilImageEffects()
+        private void MultiImageEffects()
         {
-            _ListMutilImages.Clear();
+            _ListMultiImages.Clear();
             for (int i = 0; i < _SourceImages.Count; i++)
             {
                 SourceImage SI = new SourceImage();
                 SI.Src = _SourceImages[i].Src;
                 SI.Filename = _SourceImages[i].Filename;
                 SI.Wb = FourBitmap(_SourceImages[i].Wb);
-                _ListMutilImages.Add(SI);
+                _ListMultiImages.Add(SI);
             }
         }
 

@@ -266,11 +266,11 @@ namespace gifenc
         {
             // Mode 3 always uses the multi-image list. Mode 4 uses it only when the list is not
             // empty and otherwise falls back to SrcImages. Both paths repeat the list up to six.
-            if (_mainpage.cboSenseofRotetion.SelectedIndex == 3 || ( _mainpage.cboSenseofRotetion.SelectedIndex == 4 && _mainpage._ListMutilImages .Count > 0))
+            if (_mainpage.cboSenseofRotetion.SelectedIndex == 3 || ( _mainpage.cboSenseofRotetion.SelectedIndex == 4 && _mainpage._ListMultiImages .Count > 0))
             {
-                for (int i = 0; _mainpage._ListMutilImages.Count > 0 && i < 6; i++)
+                for (int i = 0; _mainpage._ListMultiImages.Count > 0 && i < 6; i++)
                 {
-                    _SourceImages.Add(_mainpage._ListMutilImages[i % _mainpage._ListMutilImages.Count]);
+                    _SourceImages.Add(_mainpage._ListMultiImages[i % _mainpage._ListMultiImages.Count]);
                 }
                 return;
             }
