@@ -110,7 +110,7 @@ namespace GifImageCube
         private bool _isAlrolor1 = false;
         private bool _isAlrolor2 = false;
         private bool _isAlrolor3 = false;
-        private int _maxSaveWith = 640;//输出GIF的最大宽度值
+        private int _maxSaveWidth = 640;//输出GIF的最大宽度值
         private double _rotateCircle = 0;
         private ObservableCollection<SourceImage> _SourceImages = new ObservableCollection<SourceImage>();
         public ObservableCollection<SourceImage> _ListMultiImages = new ObservableCollection<SourceImage>();
@@ -480,23 +480,23 @@ namespace GifImageCube
             {
                 return;
             }
-            if (_srcimages[0].Wb.PixelWidth >= _maxSaveWith)
+            if (_srcimages[0].Wb.PixelWidth >= _maxSaveWidth)
             {
-                _saveBitmapWidth = _maxSaveWith;
-                _saveBitmapHeight = (_maxSaveWith * _srcimages[0].Wb.PixelHeight) / _srcimages[0].Wb.PixelWidth;
-                if (_saveBitmapHeight > _maxSaveWith)
+                _saveBitmapWidth = _maxSaveWidth;
+                _saveBitmapHeight = (_maxSaveWidth * _srcimages[0].Wb.PixelHeight) / _srcimages[0].Wb.PixelWidth;
+                if (_saveBitmapHeight > _maxSaveWidth)
                 {
-                    _saveBitmapHeight = _maxSaveWith;
+                    _saveBitmapHeight = _maxSaveWidth;
                 }
             }
             else
-                if (_srcimages[0].Wb.PixelHeight >= _maxSaveWith)
+                if (_srcimages[0].Wb.PixelHeight >= _maxSaveWidth)
                 {
-                    _saveBitmapHeight = _maxSaveWith;
-                    _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelWidth / (double)_srcimages[0].Wb.PixelHeight));
-                    if (_saveBitmapWidth > _maxSaveWith)
+                    _saveBitmapHeight = _maxSaveWidth;
+                    _saveBitmapWidth = (int)(_maxSaveWidth * ((double)_srcimages[0].Wb.PixelWidth / (double)_srcimages[0].Wb.PixelHeight));
+                    if (_saveBitmapWidth > _maxSaveWidth)
                     {
-                        _saveBitmapWidth = _maxSaveWith;
+                        _saveBitmapWidth = _maxSaveWidth;
                     }
                 }
                 else
@@ -512,25 +512,25 @@ namespace GifImageCube
         {
             if (cboSenseofRotetion.SelectedIndex == 4)
             {
-                _maxSaveWith = 420;
+                _maxSaveWidth = 420;
             }
-            if (OutputWidth >= _maxSaveWith)
+            if (OutputWidth >= _maxSaveWidth)
             {
-                _saveBitmapWidth = _maxSaveWith;
-                _saveBitmapHeight = (_maxSaveWith * _srcimages[0].Wb.PixelHeight) / _srcimages[0].Wb.PixelWidth;
-                if (_saveBitmapHeight > _maxSaveWith)
+                _saveBitmapWidth = _maxSaveWidth;
+                _saveBitmapHeight = (_maxSaveWidth * _srcimages[0].Wb.PixelHeight) / _srcimages[0].Wb.PixelWidth;
+                if (_saveBitmapHeight > _maxSaveWidth)
                 {
-                    _saveBitmapHeight = _maxSaveWith;
+                    _saveBitmapHeight = _maxSaveWidth;
                 }
             }
             else
-                if (OutputHeight >= _maxSaveWith)
+                if (OutputHeight >= _maxSaveWidth)
                 {
-                    _saveBitmapHeight = _maxSaveWith;
-                    _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelWidth / (double)_srcimages[0].Wb.PixelHeight));
-                    if (_saveBitmapWidth > _maxSaveWith)
+                    _saveBitmapHeight = _maxSaveWidth;
+                    _saveBitmapWidth = (int)(_maxSaveWidth * ((double)_srcimages[0].Wb.PixelWidth / (double)_srcimages[0].Wb.PixelHeight));
+                    if (_saveBitmapWidth > _maxSaveWidth)
                     {
-                        _saveBitmapWidth = _maxSaveWith;
+                        _saveBitmapWidth = _maxSaveWidth;
                     }
                 }
                 else
@@ -540,7 +540,7 @@ namespace GifImageCube
                 }
             this.GifWidth.Text = _saveBitmapWidth.ToString();
             this.GifHeight.Text = _saveBitmapHeight.ToString();
-            _maxSaveWith = 640;
+            _maxSaveWidth = 640;
         }
 
         private void btnDeleteItem_Click(object sender, RoutedEventArgs e)
