@@ -266,7 +266,7 @@ namespace GifImageCube
                         simg.Filename = fi.Name;
                         BitmapImage bmp = new BitmapImage();
                         bmp.SetSource(stream);
-                        simg.Wb = AddWhiteBackGroud(bmp);                        
+                        simg.Wb = AddWhiteBackground(bmp);                        
                         SrcImages.Add(simg);
                     }
                 }
@@ -574,7 +574,7 @@ namespace GifImageCube
             }
         }
 
-        private WriteableBitmap AddWhiteBackGroud(BitmapImage wbsource)
+        private WriteableBitmap AddWhiteBackground(BitmapImage wbsource)
         {
             Canvas can = new Canvas();
             can.Background = new SolidColorBrush(Color.FromArgb((Byte)255, (Byte)255, (Byte)255, (Byte)255));
