@@ -298,9 +298,9 @@ namespace GifImageCube
                             if (isAnimation)
                             {
                                 imageZoom.Source = _SourceImages[animationBitmapIndex].Wb;
-                                double Width = _SourceImages[animationBitmapIndex].Wb.PixelWidth;
-                                double Height = _SourceImages[animationBitmapIndex].Wb.PixelHeight;
-                                _rate = Width / Height;
+                                double widthOfImage = _SourceImages[animationBitmapIndex].Wb.PixelWidth;
+                                double heightOfImage = _SourceImages[animationBitmapIndex].Wb.PixelHeight;
+                                _rate = widthOfImage / heightOfImage;
                                 
                                 ImageZoomProjection.RotationX = _DicProjectValue[animationBitmapIndex].X;
                                 ImageZoomProjection.RotationY = _DicProjectValue[animationBitmapIndex].Y;
@@ -577,7 +577,7 @@ namespace GifImageCube
         private WriteableBitmap AddWhiteBackground(BitmapImage wbsource)
         {
             Canvas can = new Canvas();
-            can.Background = new SolidColorBrush(Color.FromArgb((Byte)255, (Byte)255, (Byte)255, (Byte)255));
+            can.Background = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
             can.Width = wbsource.PixelWidth;
             can.Height = wbsource.PixelHeight;
             WriteableBitmap wbbk = new WriteableBitmap(can, null);
@@ -847,9 +847,7 @@ namespace GifImageCube
         string strPassword = "";
         public void Connect(string strUserName, string strUserPassword)
         {
-            string userName = strUserName;
-            string userPassword = strUserPassword;
-            string strPostData = string.Format("username={0}&password={1}", Uri.EscapeDataString(userName ?? ""), Uri.EscapeDataString(userPassword ?? ""));
+            string strPostData = string.Format("username={0}&password={1}", Uri.EscapeDataString(strUserName ?? ""), Uri.EscapeDataString(strUserPassword ?? ""));
             string strUrl = "http://www.gallery-host.example/social-galleries/index.php/login2/";
 
             WebClient webClient = new WebClient();
@@ -902,7 +900,6 @@ namespace GifImageCube
         private void Loading()
         {
             IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
-            string[] names = store.GetFileNames();
             IsolatedStorageFileStream fileStream = new IsolatedStorageFileStream("Data.txt", FileMode.OpenOrCreate, store);
             StreamReader reader = new StreamReader(fileStream);
             string data = reader.ReadToEnd();
