@@ -63,7 +63,7 @@ namespace gifenc
         private Dictionary<int, Point> _DicProjectValue = new Dictionary<int, Point>();
         private ObservableCollection<SourceImage> _SourceImages = new ObservableCollection<SourceImage>();
         private double _theRateofAdd = 10;
-        private int _SelectSenseRotate;
+        private Sense _SelectSenseRotate;
         private double offsetheight=0;
 
         public ImageCube(UserControl uc)
@@ -290,7 +290,7 @@ namespace gifenc
 
         }
 
-        private WriteableBitmap Rotate3DCube(int Rotateindex)
+        private WriteableBitmap Rotate3DCube(Sense Rotateindex)
         {
             WriteableBitmap bmp = null;
 
@@ -482,7 +482,7 @@ namespace gifenc
 
             switch (Rotateindex)
             {
-                case 0: // Horizontal
+                case Sense.Horizontal:
                     // The count check only passes on the first frame of a mode: six faces and the
                     // zoom image. After two faces are removed the count drops below seven, so this
                     // never runs again.
@@ -524,7 +524,7 @@ namespace gifenc
                         Canvas.SetZIndex(this._gridLeft, -3);
                     }
                     break;
-                case 1: // Vertical
+                case Sense.Vertical:
                     if (this._LayoutRoot.Children.Count == 7)
                     {
                         // Removal runs from the higher index down so index 4 still points at the
@@ -602,14 +602,14 @@ namespace gifenc
                 case 0:
                     _rtAngleY = 12;
                     _rtAngleX = 0;
-                    _SelectSenseRotate = 0;
+                    _SelectSenseRotate = Sense.Horizontal;
                     break;
                 case 1:
                     _rotateImageLeft.Angle = 0;
                     _rotateImageRight.Angle = 0;
                     _rtAngleY = 0;
                     _rtAngleX = 12;
-                    _SelectSenseRotate = 1;
+                    _SelectSenseRotate = Sense.Vertical;
 
                     break;
                 case 2:
@@ -625,7 +625,7 @@ namespace gifenc
                     _rotateImageRight.Angle = 45;
                     _rtAngleY = 12;
                     _rtAngleX = 0;
-                    _SelectSenseRotate = 2;
+                    _SelectSenseRotate = Sense.SeeAllSide;
 
                     break;
                 case 3:
@@ -637,7 +637,7 @@ namespace gifenc
                     _rotateImageRight.Angle = 45;
                     _rtAngleY = 12;
                     _rtAngleX = 0;
-                    _SelectSenseRotate = 2;
+                    _SelectSenseRotate = Sense.SeeAllSide;
                     break;
                 case 4:
                     _imageTopProjection.RotationX = -135;
@@ -648,7 +648,7 @@ namespace gifenc
                     _rotateImageRight.Angle = 45;
                     _rtAngleY = 12;
                     _rtAngleX = 0;
-                    _SelectSenseRotate = 2;
+                    _SelectSenseRotate = Sense.SeeAllSide;
                     break;
             }
         }
