@@ -17,11 +17,11 @@ namespace GifImageCube
             this.Title = (App.Current as App)._ResourcesStrins.strUploadTitle;
             MemoryStream gif = new MemoryStream();
             stream.CopyTo(gif);
-            string strPostData = string.Format("?filename=gifimagecube{0}.gif", deltaSecond);
+            string strQuery = string.Format("?filename=gifimagecube{0}.gif", deltaSecond);
             WebClient webClient = new WebClient();
             webClient.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(strUserName + ":" + strPassword));
             webClient.UploadDataCompleted += new UploadDataCompletedEventHandler(webClient_UploadDataCompleted);
-            webClient.UploadDataAsync(new Uri("http://www.gallery-host.example/social-galleries/index.php/upload/" + strPostData), gif.ToArray());
+            webClient.UploadDataAsync(new Uri("http://www.gallery-host.example/social-galleries/index.php/upload/" + strQuery), gif.ToArray());
         }
 
         void webClient_UploadDataCompleted(object sender, UploadDataCompletedEventArgs e)
