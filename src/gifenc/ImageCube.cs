@@ -290,7 +290,7 @@ namespace gifenc
 
         }
 
-        private WriteableBitmap Rotate3DCube(Sense Rotateindex)
+        private WriteableBitmap Rotate3DCube(Sense sense)
         {
             WriteableBitmap bmp = null;
 
@@ -480,7 +480,7 @@ namespace gifenc
             _rotateImageLeft.Angle -= _rtAngleX;
             _rotateImageRight.Angle += _rtAngleX;
 
-            switch (Rotateindex)
+            switch (sense)
             {
                 case Sense.Horizontal:
                     // The count check only passes on the first frame of a mode: six faces and the
